@@ -1,0 +1,97 @@
+using System;
+using System.Configuration;
+using System.Data;
+using System.Web;
+using System.Web.Security;
+using System.Web.UI;
+using System.Web.UI.HtmlControls;
+using System.Web.UI.WebControls;
+using System.Web.UI.WebControls.WebParts;
+using DevExpress.Web.ASPxEditors;
+using System.IO;
+
+public partial class Segments_Comm_User_BL_Comm_Import_ICEXCTT : System.Web.UI.Page
+{
+    AspxHelper oAspxHelper;
+    GenericStoreProcedure oGenericStoreProcedure;
+    GenericMethod oGenericMethod;
+
+    protected void Page_Load(object sender, EventArgs e)
+    {
+        Page.ClientScript.RegisterStartupScript(GetType(), "pageload", "<script>Page_Load();</script>");
+        Page.ClientScript.RegisterStartupScript(GetType(), "heightL", "<script>height();</script>");
+
+    }
+
+    protected void btnYes_Click(object sender, EventArgs e)
+    {
+        if (fileuploadcontrol.FileContent.Length != 0)
+        {
+
+            FileInfo fi = null;
+
+            string path1 = System.IO.Path.GetFullPath(fileuploadcontrol.PostedFile.FileName);
+            string FileNameVar1 = System.IO.Path.GetFileName(fileuploadcontrol.PostedFile.FileName);
+            string FileNameVar = System.IO.Path.GetTempFileName();
+            fileuploadcontrol.PostedFile.SaveAs(FileNameVar);
+            FileInfo fi1 = new FileInfo(FileNameVar);
+
+            string path = System.IO.Path.Combine(ConfigurationManager.AppSettings["SaveCSVsql"], FileNameVar1);
+            fi = new FileInfo(FileNameVar);
+
+            System.IO.File.Copy(FileNameVar, path, true);
+
+            int charintvalue = 10;
+            char tr = Convert.ToChar(charintvalue);
+
+            string readtext;
+
+            using (StreamReader str = new StreamReader(fi.ToString()))
+            {
+                readtext = str.ReadToEnd().Trim();
+            }
+            StreamWriter str1 = new StreamWriter(path);
+            str1.Write(readtext.Replace(Convert.ToString(tr), "^"));
+            str1.Close();
+
+            oGenericMethod = new GenericMethod();
+
+            string[] strParmArr = new string[4];
+
+            DataSet ds = new DataSet();
+            strParmArr[0] = "FilePath|" + GenericStoreProcedure.ParamDBType.dbVarChar + "|255|" + path.ToString() + "|" + GenericStoreProcedure.ParamType.Input;
+            strParmArr[1] = "ModifyUser|" + GenericStoreProcedure.ParamDBType.dbInteger + "||" + HttpContext.Current.Session["userid"] + "|" + GenericStoreProcedure.ParamType.Input;
+            strParmArr[2] = "ExcSegmt|" + GenericStoreProcedure.ParamDBType.dbInteger + "||" + HttpContext.Current.Session["UserSegID"] + "|" + GenericStoreProcedure.ParamType.Input;
+            strParmArr[3] = "ExchangeTrades_CompanyID|" + GenericStoreProcedure.ParamDBType.dbVarChar + "|50|" + HttpContext.Current.Session["LastCompany"].ToString() + "|" + GenericStoreProcedure.ParamType.Input;
+
+            oGenericStoreProcedure = new GenericStoreProcedure();
+            ds = oGenericStoreProcedure.Procedure_DataSet(strParmArr, "Import_CTT_ICEX");
+
+
+            if (File.Exists(FileNameVar))
+            {
+                File.Delete(FileNameVar);
+            }
+            if (File.Exists(path))
+            {
+                File.Delete(path);
+            }
+
+
+            if (ds.Tables.Count > 0)
+            {
+                if (ds.Tables[0].Rows.Count > 0)
+                {
+                    Page.ClientScript.RegisterStartupScript(GetType(), "PageScriptsucc", "<script language='javascript'>success('" + ds.Tables[0].Rows[0][0].ToString() + "');</script>");
+                }
+            }
+        }
+
+        else
+        {
+            string errormsg1 = "Error|Please select file !!";
+            Page.ClientScript.RegisterStartupScript(GetType(), "PageScripterror", "<script language='javascript'>success('" + errormsg1 + "');</script>");
+        }
+    }
+
+}
