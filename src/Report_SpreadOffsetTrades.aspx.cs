@@ -201,7 +201,7 @@ public partial class Segments_Comm_User_BL_Report_SpreadOffsetTrades : System.We
             Page.ClientScript.RegisterStartupScript(GetType(), "SighOff", "<script>SignOff();</script>");
         }
         Page.ClientScript.RegisterStartupScript(GetType(), "PageLoad", "<script>Page_Load();</script>");
-        P_Company = Session["LastCompany"].ToString();
+        P_Company = Convert.ToString(Session["LastCompany"]);
         oGenericMethod = new GenericMethod();
         DataTable dt = oGenericMethod.GetCompanyDetail(P_Company);
         if (dt.Rows.Count > 0)
