@@ -29,7 +29,6 @@ http {
 }
 CONF
 runuser -u postgres -- setsid fastcgi-mono-server4 /applications=/:$root /socket=tcp:127.0.0.1:9000 > /tmp/backoffice-fastcgi.log 2>&1 &
-echo $! > /tmp/backoffice-fastcgi.pid
 nginx -c /tmp/backoffice-nginx.conf 2> /tmp/backoffice-nginx.log || exit 1
 for i in $(seq 90); do curl -sf -o /dev/null http://127.0.0.1:8080/stubs/SignIn.aspx && break; sleep 2; done
 [ "$1" = test ] || { echo "Site: http://127.0.0.1:8080/stubs/SignIn.aspx"; exit 0; }
