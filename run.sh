@@ -2,7 +2,7 @@
 # ./run.sh starts the site at http://127.0.0.1:8080/stubs/SignIn.aspx; ./run.sh test also loads tests/data.sql, runs the tests and stops the site.
 cd "$(dirname "$0")"
 root=$PWD
-runuser -u postgres -- test -r web.config || { d=$root; while [ "$d" != / ]; do chmod o+x "$d"; d=$(dirname "$d"); done; }
+runuser -u postgres -- test -r "$root/web.config" || { d=$root; while [ "$d" != / ]; do chmod o+x "$d"; d=$(dirname "$d"); done; }
 stop() { nginx -c /tmp/backoffice-nginx.conf -s stop 2> /dev/null; pkill -f fastcgi-mono-server4; sleep 1; }
 sql() { runuser -u postgres -- psql -q -v ON_ERROR_STOP=1 -d backoffice -c "set role backoffice; set client_min_messages = warning" "$@"; }
 service postgresql start
