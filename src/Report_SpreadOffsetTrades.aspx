@@ -19,7 +19,7 @@
         <p id="PClient">Client <asp:RadioButtonList ID="RblClient" runat="server" RepeatLayout="Flow" RepeatDirection="Horizontal" onclick="Pick('Client')">
             <asp:ListItem Selected="True">All</asp:ListItem><asp:ListItem>Selected</asp:ListItem></asp:RadioButtonList></p>
         <div id="Chooser" style="display:none">
-            <input id="TxtSearch" onkeyup="Search()" /><br />
+            <input id="TxtSearch" oninput="Search()" /><br />
             <select id="LstChoose" multiple="multiple" size="8"></select><br />
             <button type="button" onclick="Choose()">Done</button>
         </div>
