@@ -19,12 +19,13 @@ public class GenericStoreProcedure
             foreach (string strParm in strParmArr)
             {
                 string[] strParts = strParm.Split('|');
-                NpgsqlParameter oParameter = oCommand.Parameters.Add(strParts[0], strParts[1] == ParamDBType.dbInteger.ToString() ? NpgsqlDbType.Integer : NpgsqlDbType.Varchar);
+                bool blnInteger = strParts[1] == ParamDBType.dbInteger.ToString();
+                NpgsqlParameter oParameter = oCommand.Parameters.Add(strParts[0], blnInteger ? NpgsqlDbType.Integer : NpgsqlDbType.Varchar);
                 if (strParts[2] != "" && strParts[2] != "-1")
                 {
                     oParameter.Size = Convert.ToInt32(strParts[2]);
                 }
-                oParameter.Value = strParts[1] == ParamDBType.dbInteger.ToString() ? (object)Convert.ToInt32(strParts[3]) : strParts[3];
+                oParameter.Value = blnInteger ? (object)Convert.ToInt32(strParts[3]) : strParts[3];
             }
             new NpgsqlDataAdapter(oCommand).Fill(ds);
         }

@@ -68,11 +68,12 @@ namespace DevExpress.Web.ASPxEditors
             {
                 return;
             }
+            string strSelected = Page.Request.Form[UniqueID];
             Items.Clear();
             foreach (ArrayList arrItem in oSerializer.Deserialize<ArrayList>(strItems))
             {
                 Items.Add(new ListEditItem(arrItem[0].ToString(), arrItem[1].ToString()));
-                if (arrItem[1].ToString() == Page.Request.Form[UniqueID])
+                if (arrItem[1].ToString() == strSelected)
                 {
                     SelectedIndex = Items.Count - 1;
                 }
