@@ -36,45 +36,49 @@ public partial class Segments_Comm_User_BL_Comm_Import_ICEXCTT : System.Web.UI.P
             fileuploadcontrol.PostedFile.SaveAs(FileNameVar);
             FileInfo fi1 = new FileInfo(FileNameVar);
 
-            string path = System.IO.Path.Combine(ConfigurationManager.AppSettings["SaveCSVsql"], FileNameVar1);
+            string path = System.IO.Path.Combine(ConfigurationManager.AppSettings["SaveCSVsql"], Guid.NewGuid().ToString() + "_" + FileNameVar1);
             fi = new FileInfo(FileNameVar);
 
-            System.IO.File.Copy(FileNameVar, path, true);
-
-            int charintvalue = 10;
-            char tr = Convert.ToChar(charintvalue);
-
-            string readtext;
-
-            using (StreamReader str = new StreamReader(fi.ToString()))
-            {
-                readtext = str.ReadToEnd().Trim();
-            }
-            StreamWriter str1 = new StreamWriter(path);
-            str1.Write(readtext.Replace(Convert.ToString(tr), "^"));
-            str1.Close();
-
-            oGenericMethod = new GenericMethod();
-
-            string[] strParmArr = new string[4];
-
             DataSet ds = new DataSet();
-            strParmArr[0] = "FilePath|" + GenericStoreProcedure.ParamDBType.dbVarChar + "|255|" + path.ToString() + "|" + GenericStoreProcedure.ParamType.Input;
-            strParmArr[1] = "ModifyUser|" + GenericStoreProcedure.ParamDBType.dbInteger + "||" + HttpContext.Current.Session["userid"] + "|" + GenericStoreProcedure.ParamType.Input;
-            strParmArr[2] = "ExcSegmt|" + GenericStoreProcedure.ParamDBType.dbInteger + "||" + HttpContext.Current.Session["UserSegID"] + "|" + GenericStoreProcedure.ParamType.Input;
-            strParmArr[3] = "ExchangeTrades_CompanyID|" + GenericStoreProcedure.ParamDBType.dbVarChar + "|50|" + HttpContext.Current.Session["LastCompany"].ToString() + "|" + GenericStoreProcedure.ParamType.Input;
-
-            oGenericStoreProcedure = new GenericStoreProcedure();
-            ds = oGenericStoreProcedure.Procedure_DataSet(strParmArr, "Import_CTT_ICEX");
-
-
-            if (File.Exists(FileNameVar))
+            try
             {
-                File.Delete(FileNameVar);
+                System.IO.File.Copy(FileNameVar, path, true);
+
+                int charintvalue = 10;
+                char tr = Convert.ToChar(charintvalue);
+
+                string readtext;
+
+                using (StreamReader str = new StreamReader(fi.ToString()))
+                {
+                    readtext = str.ReadToEnd().Trim();
+                }
+                StreamWriter str1 = new StreamWriter(path);
+                str1.Write(readtext.Replace(Convert.ToString(tr), "^"));
+                str1.Close();
+
+                oGenericMethod = new GenericMethod();
+
+                string[] strParmArr = new string[4];
+
+                strParmArr[0] = "FilePath|" + GenericStoreProcedure.ParamDBType.dbVarChar + "|255|" + path.ToString() + "|" + GenericStoreProcedure.ParamType.Input;
+                strParmArr[1] = "ModifyUser|" + GenericStoreProcedure.ParamDBType.dbInteger + "||" + HttpContext.Current.Session["userid"] + "|" + GenericStoreProcedure.ParamType.Input;
+                strParmArr[2] = "ExcSegmt|" + GenericStoreProcedure.ParamDBType.dbInteger + "||" + HttpContext.Current.Session["UserSegID"] + "|" + GenericStoreProcedure.ParamType.Input;
+                strParmArr[3] = "ExchangeTrades_CompanyID|" + GenericStoreProcedure.ParamDBType.dbVarChar + "|50|" + HttpContext.Current.Session["LastCompany"].ToString() + "|" + GenericStoreProcedure.ParamType.Input;
+
+                oGenericStoreProcedure = new GenericStoreProcedure();
+                ds = oGenericStoreProcedure.Procedure_DataSet(strParmArr, "Import_CTT_ICEX");
             }
-            if (File.Exists(path))
+            finally
             {
-                File.Delete(path);
+                if (File.Exists(FileNameVar))
+                {
+                    File.Delete(FileNameVar);
+                }
+                if (File.Exists(path))
+                {
+                    File.Delete(path);
+                }
             }
 
 

@@ -199,9 +199,10 @@ public partial class Segments_Comm_User_BL_Report_SpreadOffsetTrades : System.We
         if (HttpContext.Current.Session["userid"] == null)
         {
             Page.ClientScript.RegisterStartupScript(GetType(), "SighOff", "<script>SignOff();</script>");
+            return;
         }
         Page.ClientScript.RegisterStartupScript(GetType(), "PageLoad", "<script>Page_Load();</script>");
-        P_Company = Convert.ToString(Session["LastCompany"]);
+        P_Company = Session["LastCompany"].ToString();
         oGenericMethod = new GenericMethod();
         DataTable dt = oGenericMethod.GetCompanyDetail(P_Company);
         if (dt.Rows.Count > 0)
@@ -481,6 +482,10 @@ public partial class Segments_Comm_User_BL_Report_SpreadOffsetTrades : System.We
 
     protected void BtnExport_Click(object sender, EventArgs e)
     {
+        if (Session["userid"] == null)
+        {
+            return;
+        }
         SetPropertiesValue();
         string ret = PageValidation();
         if (ret == string.Empty)

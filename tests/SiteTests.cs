@@ -145,6 +145,7 @@ public class SiteTests
     public void ReportWithoutSignInSignsOff()
     {
         Assert.Contains("<script>SignOff();</script>", SignIn(false).GetStringAsync(Report).Result);
+        Assert.Contains("<script>SignOff();</script>", Encoding.UTF8.GetString(Post(SignIn(false), Report, null, "DtPosition", "2026-11-02", "RblAsset", "All", "CmbGroupBy", "B", "RblBranch", "All", "BtnExport", "Export")));
     }
 
     [Fact]
