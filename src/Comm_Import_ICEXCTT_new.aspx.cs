@@ -28,40 +28,32 @@ public partial class Segments_Comm_User_BL_Comm_Import_ICEXCTT_new : System.Web.
         if (fileuploadcontrol.FileContent.Length != 0)
         {
 
-            FileInfo fi = null;
+            string FileName = System.IO.Path.GetFileName(fileuploadcontrol.PostedFile.FileName);
+            string TempFileName = System.IO.Path.GetTempFileName();
+            fileuploadcontrol.PostedFile.SaveAs(TempFileName);
 
-            string path1 = System.IO.Path.GetFullPath(fileuploadcontrol.PostedFile.FileName);
-            string FileNameVar1 = System.IO.Path.GetFileName(fileuploadcontrol.PostedFile.FileName);
-            string FileNameVar = System.IO.Path.GetTempFileName();
-            fileuploadcontrol.PostedFile.SaveAs(FileNameVar);
-            FileInfo fi1 = new FileInfo(FileNameVar);
-
-            string path = System.IO.Path.Combine(ConfigurationManager.AppSettings["SaveCSVsql"], Guid.NewGuid().ToString() + "_" + FileNameVar1);
-            fi = new FileInfo(FileNameVar);
+            string path = System.IO.Path.Combine(ConfigurationManager.AppSettings["SaveCSVsql"], Guid.NewGuid().ToString() + "_" + FileName);
 
             DataSet ds = new DataSet();
             try
             {
-                System.IO.File.Copy(FileNameVar, path, true);
-
-                int charintvalue = 10;
-                char tr = Convert.ToChar(charintvalue);
+                System.IO.File.Copy(TempFileName, path, true);
 
                 string readtext;
 
-                using (StreamReader str = new StreamReader(fi.ToString()))
+                using (StreamReader reader = new StreamReader(TempFileName))
                 {
-                    readtext = str.ReadToEnd().Trim();
+                    readtext = reader.ReadToEnd().Trim();
                 }
-                StreamWriter str1 = new StreamWriter(path);
-                str1.Write(readtext.Replace(Convert.ToString(tr), "^"));
-                str1.Close();
+                StreamWriter writer = new StreamWriter(path);
+                writer.Write(readtext.Replace("\n", "^"));
+                writer.Close();
 
                 oGenericMethod = new GenericMethod();
 
                 string[] strParmArr = new string[4];
 
-                strParmArr[0] = "FilePath|" + GenericStoreProcedure.ParamDBType.dbVarChar + "|255|" + path.ToString() + "|" + GenericStoreProcedure.ParamType.Input;
+                strParmArr[0] = "FilePath|" + GenericStoreProcedure.ParamDBType.dbVarChar + "|255|" + path + "|" + GenericStoreProcedure.ParamType.Input;
                 strParmArr[1] = "ModifyUser|" + GenericStoreProcedure.ParamDBType.dbInteger + "||" + HttpContext.Current.Session["userid"] + "|" + GenericStoreProcedure.ParamType.Input;
                 strParmArr[2] = "ExcSegmt|" + GenericStoreProcedure.ParamDBType.dbInteger + "||" + HttpContext.Current.Session["UserSegID"] + "|" + GenericStoreProcedure.ParamType.Input;
                 strParmArr[3] = "ExchangeTrades_CompanyID|" + GenericStoreProcedure.ParamDBType.dbVarChar + "|50|" + HttpContext.Current.Session["LastCompany"].ToString() + "|" + GenericStoreProcedure.ParamType.Input;
@@ -71,9 +63,9 @@ public partial class Segments_Comm_User_BL_Comm_Import_ICEXCTT_new : System.Web.
             }
             finally
             {
-                if (File.Exists(FileNameVar))
+                if (File.Exists(TempFileName))
                 {
-                    File.Delete(FileNameVar);
+                    File.Delete(TempFileName);
                 }
                 if (File.Exists(path))
                 {
