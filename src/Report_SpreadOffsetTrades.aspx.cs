@@ -87,7 +87,7 @@ public partial class Segments_Comm_User_BL_Report_SpreadOffsetTrades : System.We
         }
         if (WhichCall.Contains("CallAjax-Group"))
         {
-            string Type = WhichCall.Split('~')[1].ToString();
+            string Type = WhichCall.Split('~')[1];
             CombinedGroupByQuery = oGenericMethod.GetAllGroups(Type);
         }
         if (WhichCall == "CallAjax-Client")
@@ -101,20 +101,16 @@ public partial class Segments_Comm_User_BL_Report_SpreadOffsetTrades : System.We
     void ICallbackEventHandler.RaiseCallbackEvent(string eventArgument)
     {
 
-        String _eventArgument = eventArgument.ToString();
-
-        if (_eventArgument == "CallAjax-Branch" || _eventArgument.Contains("CallAjax-Group") || _eventArgument == "CallAjax-Client" || _eventArgument == "CallAjax-Asset")
+        if (eventArgument == "CallAjax-Branch" || eventArgument.Contains("CallAjax-Group") || eventArgument == "CallAjax-Client" || eventArgument == "CallAjax-Asset")
         {
-            CallUserList(_eventArgument);
+            CallUserList(eventArgument);
             this.CombinedGroupByQuery = this.CombinedGroupByQuery.Replace(@"\'", @"'");
             data = "AjaxQuery@" + CombinedGroupByQuery;
             return;
         }
 
-        String parentCallbackArg = _eventArgument;
-
         //Split Parent and All Selected Child
-        String[] arr_AllSelectedChild = parentCallbackArg.Split('^');
+        String[] arr_AllSelectedChild = eventArgument.Split('^');
 
         String selectedChild = String.Empty;
 
@@ -136,7 +132,7 @@ public partial class Segments_Comm_User_BL_Report_SpreadOffsetTrades : System.We
                 {
                     selectedChild = selectedChild + '^' + arr_AllSelectedChild[cnt];
                 }
-                data = "Branch@" + selectedChild.ToString();
+                data = "Branch@" + selectedChild;
             }
             else if (whichList == "GROUP")
             {
@@ -148,7 +144,7 @@ public partial class Segments_Comm_User_BL_Report_SpreadOffsetTrades : System.We
                 {
                     selectedChild = selectedChild + '^' + arr_AllSelectedChild[cnt];
                 }
-                data = "Group@" + selectedChild.ToString();
+                data = "Group@" + selectedChild;
             }
             else if (whichList == "CLIENT")
             {
@@ -160,7 +156,7 @@ public partial class Segments_Comm_User_BL_Report_SpreadOffsetTrades : System.We
                 {
                     selectedChild = selectedChild + '^' + arr_AllSelectedChild[cnt];
                 }
-                data = "Client@" + selectedChild.ToString();
+                data = "Client@" + selectedChild;
             }
             else if (whichList == "ROLLINGASSET")
             {
@@ -173,7 +169,7 @@ public partial class Segments_Comm_User_BL_Report_SpreadOffsetTrades : System.We
                 {
                     selectedChild = selectedChild + '^' + arr_AllSelectedChild[cnt];
                 }
-                data = "Asset@" + selectedChild.ToString();
+                data = "Asset@" + selectedChild;
             }
         }
 
@@ -198,7 +194,7 @@ public partial class Segments_Comm_User_BL_Report_SpreadOffsetTrades : System.We
     {
         if (HttpContext.Current.Session["userid"] == null)
         {
-            Page.ClientScript.RegisterStartupScript(GetType(), "SighOff", "<script>SignOff();</script>");
+            Page.ClientScript.RegisterStartupScript(GetType(), "SignOff", "<script>SignOff();</script>");
             return;
         }
         Page.ClientScript.RegisterStartupScript(GetType(), "PageLoad", "<script>Page_Load();</script>");
@@ -490,8 +486,7 @@ public partial class Segments_Comm_User_BL_Report_SpreadOffsetTrades : System.We
         string ret = PageValidation();
         if (ret == string.Empty)
         {
-            DataSet ds = new DataSet();
-            ds = GetData();
+            DataSet ds = GetData();
 
             if (ds != null)
             {
@@ -537,23 +532,18 @@ public partial class Segments_Comm_User_BL_Report_SpreadOffsetTrades : System.We
 
     private void ExportToExcel(DataSet DsExport)
     {
-        string filePath = string.Empty;
-
         oGenericMethod = new GenericMethod();
-        string date = oGenericMethod.GetDate(113).ToString();
+        string date = oGenericMethod.GetDate(113);
         var FileName = date.Replace(":", "");
-        String FinalFileName = "";
         FileName = FileName.Replace(" ", "");
 
-        FinalFileName = "SpreadOffsetTrades" + FileName;
+        String FinalFileName = "SpreadOffsetTrades" + FileName;
 
-        filePath = "~/Documents/";
+        string filePath = "~/Documents/";
 
-        string Title = null;
-        Title = "Commodity Spread Offset Trades Report";
+        string Title = "Commodity Spread Offset Trades Report";
 
-        string header5 = null;
-        header5 = "Search By Date " + DtPosition.Text + ", ";
+        string header5 = "Search By Date " + DtPosition.Text + ", ";
         if (RblAsset.SelectedIndex == 0)
         {
             header5 = header5 + "All";
@@ -585,7 +575,7 @@ public partial class Segments_Comm_User_BL_Report_SpreadOffsetTrades : System.We
             {
                 header5 = header5 + "Selected";
             }
-            header5 = header5 + " Group Of " + CmbGroupType.SelectedItem.Text.ToString().Trim() + " Group Type ";
+            header5 = header5 + " Group Of " + CmbGroupType.SelectedItem.Text.Trim() + " Group Type ";
         }
         else if (CmbGroupBy.SelectedItem.Value.ToString() == "C")
         {
@@ -603,9 +593,7 @@ public partial class Segments_Comm_User_BL_Report_SpreadOffsetTrades : System.We
         string[] strHeaderArr = { date, header5, Title, CompanyName };
         oGenericExcelExport = new GenericExcelExport();
 
-        DataTable DtFinalData = new DataTable();
-
-        DtFinalData = DsExport.Tables[0];
+        DataTable DtFinalData = DsExport.Tables[0];
         if (DtFinalData.Rows.Count > 0)
         {
 
